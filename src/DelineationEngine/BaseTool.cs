@@ -76,6 +76,39 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
         {
             return Param;
         }
+
+        /// <summary>
+        /// Delineates catchments inside the bounding box of the node table (of the link table for
+        /// delineationType 2). In preview mode the catchments are only highlighted on the map;
+        /// otherwise the existing catchments inside the box are deleted or trimmed and the new
+        /// ones are written to msm_Catchment.
+        /// </summary>
+        public void DoProcess(DelineationParameters param, bool bPreviewMode)
+        {
+            Param = param;
+            _bPreviewMode = bPreviewMode;
+            _BoundaryPolygon = _GetBoundaryBoxPolygon();
+            if (_BoundaryPolygon == null)
+                return;
+            _interestNodeList = _getInterestArea(Param.delineationType == 2 ? Param.DelinationLinkTable : Param.DelinationNodeTable);
+            Polygon[] polygons = CreateVoronoiPolygon(_BoundaryPolygon);
+            Param.DelineatedCatchments = polygons == null ? 0 : polygons.Length;
+            if (polygons == null)
+                return;
+
+            if (_bPreviewMode)
+            {
+                _selectionLayerService.HighlightShapes(polygons.Select(p => ConvertPolygonToThinkGeoShape(p)));
+                return;
+            }
+            EditExistCatchments(_BoundaryPolygon);
+            DataTable = _dataTables["msm_Catchment"];
+            foreach (Polygon polygon in polygons)
+            {
+                IGeometry geometry = GeoAPIHelper.GetIGeometryFromWKB(ConvertPolygonToThinkGeoShape(polygon).GetWellKnownBinary(), false);
+                ((IMUGeomTable)DataTable).InsertGeomByCommand(geometry, null, true, false);
+            }
+        }
        
         
         
@@ -269,6 +302,18 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                 catch { }
             }
             return multipoly;
+        }
+
+        // Convert a Voronoi polygon to a thinkgeo polygonshape.
+        private static PolygonShape ConvertPolygonToThinkGeoShape(Polygon polygon)
+        {
+            PolygonShape polygonShape = new PolygonShape();
+            polygonShape.OuterRing = new RingShape();
+            foreach (Point2D point in polygon.points)
+            {
+                polygonShape.OuterRing.Vertices.Add(new Vertex(point.X, point.Y));
+            }
+            return polygonShape;
         }
 
         /// <summary>

@@ -1,11 +1,7 @@
 using System;
-using LANNOLOR.CBS.Data.DataObjects;
 using LANNOLOR.Amelia.SharedComponents;
-using LANNOLOR.Amelia.SharedComponents.Utils;
 using LANNOLOR.Amelia.DataModule.Interface;
-using LANNOLOR.CBS.Data.Base;
 using System.Windows.Forms;
-using LANNOLOR.Amelia.InfrastructureModule.Interface;
 using Microsoft.Practices.CompositeUI;
 using Layers = LANNOLOR.Amelia.SharedComponents.Constants.Layers;
 
