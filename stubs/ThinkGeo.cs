@@ -20,28 +20,16 @@ namespace ThinkGeo.MapSuite.Core
         public double Y { get; }
     }
 
-    public class PointShape
-    {
-        public PointShape(double x, double y)
-        {
-            X = x;
-            Y = y;
-        }
-
-        public double X { get; }
-        public double Y { get; }
-    }
-
     public class RectangleShape
     {
-        public RectangleShape(PointShape lowerLeftPoint, PointShape upperRightPoint)
+        public RectangleShape(Vertex lowerLeftPoint, Vertex upperRightPoint)
         {
             LowerLeftPoint = lowerLeftPoint;
             UpperRightPoint = upperRightPoint;
         }
 
-        public PointShape LowerLeftPoint { get; }
-        public PointShape UpperRightPoint { get; }
+        public Vertex LowerLeftPoint { get; }
+        public Vertex UpperRightPoint { get; }
     }
 
     public class RingShape
@@ -89,8 +77,8 @@ namespace ThinkGeo.MapSuite.Core
         public RectangleShape GetBoundingBox()
         {
             return new RectangleShape(
-                new PointShape(OuterRing.Vertices.Min(v => v.X), OuterRing.Vertices.Min(v => v.Y)),
-                new PointShape(OuterRing.Vertices.Max(v => v.X), OuterRing.Vertices.Max(v => v.Y)));
+                new Vertex(OuterRing.Vertices.Min(v => v.X), OuterRing.Vertices.Min(v => v.Y)),
+                new Vertex(OuterRing.Vertices.Max(v => v.X), OuterRing.Vertices.Max(v => v.Y)));
         }
 
         public byte[] GetWellKnownBinary()

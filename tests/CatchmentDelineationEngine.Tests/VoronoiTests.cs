@@ -47,9 +47,10 @@ namespace CatchmentDelineationEngine.Tests
         }
 
         [Fact]
-        public void GeneralPointsTileTheWindow()
+        public void GeneralPointsTileTheWindowAndRepeatsAreDropped()
         {
-            var points = new[] { new Point(120, 340), new Point(870, 150), new Point(510, 520), new Point(220, 910), new Point(760, 830) };
+            // The repeated point is dropped: its site would coincide with the first one's.
+            var points = new[] { new Point(120, 340), new Point(870, 150), new Point(510, 520), new Point(220, 910), new Point(760, 830), new Point(510, 520) };
             var voronoi = new Voronoi { Points = points, ClippingWindow = Window(0, 0, 1000, 1000), BoundDistance = 2000 };
             var cells = voronoi.GetVoronoiPolygons().Select(ToNts).ToList();
             Assert.Equal(5, cells.Count);
