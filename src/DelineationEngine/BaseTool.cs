@@ -173,8 +173,7 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                 {
                     //for delination by downstream we use nodes of network to obtain voronoi polygon
                     int nodeNum = _interestNodeList.Count;
-                    // The array is sized for every entry, but empty muids are skipped, so trailing
-                    // slots stay at (0,0) and are still handed to the Voronoi builder.
+                    // Empty muids are skipped, and the array is cut to the nodes that were read.
                     Point[] Points = new Point[nodeNum];
                     foreach (string muid in _interestNodeList)
                     {
@@ -187,6 +186,7 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                             nodeCount++;
                         }
                     }
+                    Array.Resize(ref Points, nodeCount);
                     if (boundary != null)
                     {
                         Rectangle clippingWindow = new Rectangle();
@@ -224,6 +224,8 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                         voronoi.Lines = lines;
                     }
                 }
+                // Empty muids are skipped; the array is cut to the links that were read.
+                Array.Resize(ref lines, nodeCount);
                 // Lines are passed directly here, with no clipping window, and 15000 as the last
                 // argument.
                 polyGon = voronoi.GetVoronoiDiagram(lines, null, 15000);
@@ -338,10 +340,9 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                         {
                             _dataTables["msm_Catchment"].DeleteByCommand(id, null, true, false);
                         }
-                        // A deleted catchment that was within the boundary still intersects it, so
-                        // the update runs after the delete. Any exception for one catchment is
-                        // swallowed so the others are still processed.
-                        if (g.Intersects(boundaryGeometry))
+                        // Only a catchment that was not deleted is trimmed. Any exception for one
+                        // catchment is swallowed so the others are still processed.
+                        else if (g.Intersects(boundaryGeometry))
                         {
                             IGeometry tmpGeom = g.Difference(boundaryGeometry);
                             ((IMUGeomTable)_dataTables["msm_Catchment"]).UpdateGeomByCommand(id, tmpGeom, null, true, false);

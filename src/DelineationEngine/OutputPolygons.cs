@@ -185,10 +185,13 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
 					{
 						edge = null;
 					}
-					g.DrawString( i.ToString(), font, Brushes.Cyan, ( float )( edge.vertex0.x + edge.vertex1.x ) / 2, ( float )( edge.vertex0.y + edge.vertex1.y ) / 2 );
+					if( edge != null )
+						g.DrawString( i.ToString(), font, Brushes.Cyan, ( float )( edge.vertex0.x + edge.vertex1.x ) / 2, ( float )( edge.vertex0.y + edge.vertex1.y ) / 2 );
 				}
 			}
 
+			pen.Dispose();
+			font.Dispose();
 			pen = new Pen( Color.LightBlue );
 			font = new Font( "Arial", 12f );
 
@@ -200,8 +203,13 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
 				OutVertex v = ( OutVertex )_vertexes[j];
 				g.DrawLine( pen, ( float )v.x - 5, ( float )v.y - 5, ( float )v.x + 5, ( float )v.y + 5 );
 				g.DrawLine( pen, ( float )v.x - 5, ( float )v.y + 5, ( float )v.x + 5, ( float )v.y - 5 );
-				g.DrawString( j.ToString(), font, new SolidBrush( Color.FromArgb( 100 + r.Next( 150 ), 100 + r.Next( 150 ), 100 + r.Next( 150 ) ) ), ( float )v.x + 40 - r.Next( 80 ), ( float )v.y + 40 - r.Next( 80 ) );
+				using( SolidBrush brush = new SolidBrush( Color.FromArgb( 100 + r.Next( 150 ), 100 + r.Next( 150 ), 100 + r.Next( 150 ) ) ) )
+				{
+					g.DrawString( j.ToString(), font, brush, ( float )v.x + 40 - r.Next( 80 ), ( float )v.y + 40 - r.Next( 80 ) );
+				}
 			}
+			pen.Dispose();
+			font.Dispose();
 		}
 
 		private static double ScalarMul(double v1, double v2, double u1, double u2)

@@ -111,6 +111,22 @@ namespace CatchmentDelineationEngine.Tests
         }
 
         [Fact]
+        public void EmptyMuidsAreSkippedAroundNodesAndLinks()
+        {
+            Add("msm_Node", "SW", "POINT (-1000 -1000)");
+            Add("msm_Node", "SE", "POINT (1000 -1000)");
+            Add("msm_Node", "NW", "POINT (-1000 1000)");
+            Add("msm_Node", "NE", "POINT (1000 1000)");
+            Add("msm_Node", "", "POINT (500 500)");
+            Assert.Equal(4, Process(1, 1, true).DelineatedCatchments);
+
+            Add("msm_Link", "L1", "LINESTRING (5000 5000, 6000 5000)");
+            Add("msm_Link", "L2", "LINESTRING (6000 5000, 6000 6000)");
+            Add("msm_Link", "", "LINESTRING (5500 5500, 5600 5600)");
+            Assert.Equal(2, Process(2, 1, true).DelineatedCatchments);
+        }
+
+        [Fact]
         public void OtherAreaTypeTakesOnlyNodesInsideTheBoundary()
         {
             // NetworkUtil's half-open test leaves out a node on the boundary's lower or left side.
