@@ -248,7 +248,7 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                     _BoundaryPolygon.GetWellKnownBinary());
             List<string> muids = _dataTables[ToolUtil.GetLayerTableName(layerid)].GetMUIDs();
             // Area type 1 returns every muid in the layer without testing it against the boundary.
-            if (Param.areatype == 1)
+            if (Param.areatype == DelineationParameters.COMPLETE)
             {
                 return muids;
             }

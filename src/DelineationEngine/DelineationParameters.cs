@@ -29,7 +29,7 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
         }
 
         /// <summary>
-        /// Values for delineationType.
+        /// Values for areatype.
         /// </summary>
         public const int COMPLETE = 1;
         public const int POLYGON = 2;

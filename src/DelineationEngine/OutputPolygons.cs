@@ -322,7 +322,7 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
 		private ArrayList InternalGeneratePolygons(double approximationCoeff)
 		{
 			// The check requires exactly eight unbounded edges and throws for any other count.
-			if (this.numOfIgnored != 8)
+			if (this.numOfIgnored != Voronoi.NumOfBoundSites)
 			{
 				throw new Exception("Precision of input points is too wide, boundary points canot produce boundary polygons, try to decrease BoundDistance.");
 			}

@@ -236,7 +236,7 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
     {
         private const byte le = 0;
         private const byte re = 1;
-        private const int NumOfBoundSites = 8;
+        internal const int NumOfBoundSites = 8;
         /// <summary>
         /// Sites sampled along each segment of a line, strictly between its ends.
         /// </summary>
@@ -565,7 +565,7 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                 return null;
             }
             double d = e1.a * e2.b - e1.b * e2.a;
-            if (-1.0e-10 < d && d < 1.0e-10)
+            if (IsZero(d))
             {
                 return null;
             }
