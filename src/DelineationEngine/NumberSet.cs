@@ -77,8 +77,8 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                     throw new ArgumentOutOfRangeException("item", item, "Argument must be from 0 to " + (_items32.Length * 32 - 1) + ".");
                 }
 
-                int word = (int)(item / 32);
-                int bit = (int)(item % 32);
+                int word = item / 32;
+                int bit = item % 32;
 
                 uint bitmap = _items32[word].bitmap;
                 if (bitmap == 0) return false;
@@ -92,8 +92,8 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                     throw new ArgumentOutOfRangeException("item", item, "Argument must be from 0 to " + (_items64.Length * 64L - 1) + ".");
                 }
 
-                int word = (int)(item / 64);
-                int bit = (int)(item % 64);
+                int word = item / 64;
+                int bit = item % 64;
 
                 ulong bitmap = _items64[word].bitmap;
                 if (bitmap == 0) return false;
@@ -111,8 +111,8 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                     throw new ArgumentOutOfRangeException("item", item, "Argument must be from 0 to " + (_items32.Length * 32 - 1) + ".");
                 }
 
-                int word = (int)(item / 32);
-                int bit = (int)(item % 32);
+                int word = item / 32;
+                int bit = item % 32;
 
                 uint oldBitmap = _items32[word].bitmap;
                 uint newBitmap = oldBitmap | ((uint)1 << bit);
@@ -146,8 +146,8 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                     throw new ArgumentOutOfRangeException("item", item, "Argument must be from 0 to " + (_items64.Length * 64L - 1) + ".");
                 }
 
-                int word = (int)(item / 64);
-                int bit = (int)(item % 64);
+                int word = item / 64;
+                int bit = item % 64;
 
                 ulong oldBitmap = _items64[word].bitmap;
                 ulong newBitmap = oldBitmap | ((ulong)1 << bit);
@@ -181,8 +181,8 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                     throw new ArgumentOutOfRangeException("item", item, "Argument must be from 0 to " + (_items32.Length * 32 - 1) + ".");
                 }
 
-                int word = (int)(item / 32);
-                int bit = (int)(item % 32);
+                int word = item / 32;
+                int bit = item % 32;
 
                 uint oldBitmap = _items32[word].bitmap;
                 uint newBitmap = oldBitmap & ~((uint)1 << bit);
@@ -225,8 +225,8 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                     throw new ArgumentOutOfRangeException("item", item, "Argument must be from 0 to " + (_items64.Length * 64L - 1) + ".");
                 }
 
-                int word = (int)(item / 64);
-                int bit = (int)(item % 64);
+                int word = item / 64;
+                int bit = item % 64;
 
                 ulong oldBitmap = _items64[word].bitmap;
                 ulong newBitmap = oldBitmap & ~((ulong)1 << bit);

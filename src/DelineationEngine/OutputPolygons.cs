@@ -82,10 +82,8 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
 			if (Voronoi.IsZeroLessPrecision(Edge.vertex0.x - Edge.vertex1.x) && Voronoi.IsZeroLessPrecision(Edge.vertex0.y - Edge.vertex1.y))
 			{
 				// This edge degenerated to a point.
-                OutVertex tempv0;
-                OutVertex tempv1;
-				tempv1 = Edge.vertex1;
-				tempv0 = Edge.vertex0;
+				OutVertex tempv1 = Edge.vertex1;
+				OutVertex tempv0 = Edge.vertex0;
 				// A vertex that was already merged may sit in several slots, so every slot holding
 				// it is redirected; otherwise only this endpoint's slot is.
 				if (tempv1.joined)
@@ -562,7 +560,7 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
 						mappedPolygon.points[j].Y = ((OutVertex) polygon.vertexes[j]).y;
 					}
 					int finalIndex = polygon.vertexes.Count;
-					mappedPolygon.points[polygon.vertexes.Count] = new LANNOLOR.Amelia.SharedComponents.Point2D();
+					mappedPolygon.points[finalIndex] = new LANNOLOR.Amelia.SharedComponents.Point2D();
 					mappedPolygon.points[finalIndex].X = ((OutVertex) polygon.vertexes[0]).x;
 					mappedPolygon.points[finalIndex].Y = ((OutVertex) polygon.vertexes[0]).y;
 						

@@ -139,7 +139,7 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                 throw new ArgumentException(
                     "Number of coordinates must be even and greater than or equal to zero.");
             }
-            points = new Point[(int)(coords.Length / 2)];
+            points = new Point[coords.Length / 2];
             for (int i = 0; i < points.Length; i++)
             {
                 points[i].x = coords[2 * i];
