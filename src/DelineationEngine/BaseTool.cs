@@ -164,7 +164,7 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
             // Type 1 builds one cell per node position; type 2 builds cells around link segments;
             // any other type returns null.
             Voronoi voronoi = new Voronoi();
-            Polygon[] polyGon = null;
+            Polygon[] polygons = null;
             int nodeCount = 0;
             //for delineation by downstream
             if (Param.delineationType == 1)
@@ -200,7 +200,7 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                         voronoi.BoundDistance = 2*(clippingWindow.points[1].x - clippingWindow.points[0].x);
                     }
                     voronoi.Points = Points;
-                    polyGon = voronoi.GetVoronoiPolygons();
+                    polygons = voronoi.GetVoronoiPolygons();
                 }
 
             }//when delination by upstream, we use link's left and right nodes to form a initial line ,then  use these lines to 
@@ -228,9 +228,9 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                 Array.Resize(ref lines, nodeCount);
                 // Lines are passed directly here, with no clipping window, and 15000 as the last
                 // argument.
-                polyGon = voronoi.GetVoronoiDiagram(lines, null, 15000);
+                polygons = voronoi.GetVoronoiDiagram(lines, null, 15000);
             }
-            return polyGon;
+            return polygons;
         
         }
 

@@ -68,22 +68,22 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
                 return;
             }
 
-			OutEdge Edge = new OutEdge();
+			OutEdge edge = new OutEdge();
 			
-			Edge.site0 = e.reg[0].sitenbr;
-			Edge.site1 = e.reg[1].sitenbr;
+			edge.site0 = e.reg[0].sitenbr;
+			edge.site1 = e.reg[1].sitenbr;
 			// Vertex lookup relies on out_vertex having been called for every endpoint before the
 			// edge arrives, since sitenbr is an index into _vertexes.
-			Edge.vertex0 = (OutVertex)_vertexes[e.ep[0].sitenbr];
-			Edge.vertex1 = (OutVertex)_vertexes[e.ep[1].sitenbr];
+			edge.vertex0 = (OutVertex)_vertexes[e.ep[0].sitenbr];
+			edge.vertex1 = (OutVertex)_vertexes[e.ep[1].sitenbr];
             
 			// A zero-length edge is not stored; instead vertex1 is merged into vertex0 so both
 			// ends resolve to one shared vertex.
-			if (Voronoi.IsZeroLessPrecision(Edge.vertex0.x - Edge.vertex1.x) && Voronoi.IsZeroLessPrecision(Edge.vertex0.y - Edge.vertex1.y))
+			if (Voronoi.IsZeroLessPrecision(edge.vertex0.x - edge.vertex1.x) && Voronoi.IsZeroLessPrecision(edge.vertex0.y - edge.vertex1.y))
 			{
 				// This edge degenerated to a point.
-				OutVertex tempv1 = Edge.vertex1;
-				OutVertex tempv0 = Edge.vertex0;
+				OutVertex tempv1 = edge.vertex1;
+				OutVertex tempv0 = edge.vertex0;
 				// A vertex that was already merged may sit in several slots, so every slot holding
 				// it is redirected; otherwise only this endpoint's slot is.
 				if (tempv1.joined)
@@ -122,10 +122,10 @@ namespace LANNOLOR.Amelia.Tools.DelineationEngine
 
 			// edgeIndex must equal the position in _edges, because freeEdges stores indexes and
 			// the builder looks edges up by them.
-			Edge.edgeIndex = _edges.Count;
-			_edges.Add(Edge);
-			Edge.vertex0.AddEdge(Edge);
-			Edge.vertex1.AddEdge(Edge);
+			edge.edgeIndex = _edges.Count;
+			_edges.Add(edge);
+			edge.vertex0.AddEdge(edge);
+			edge.vertex1.AddEdge(edge);
 		}
 
 		public void out_vertex(Site v)
